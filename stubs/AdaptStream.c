@@ -80,11 +80,6 @@ static int system_fd(struct client *c, int fileDescriptor)
     return c->fds[fileDescriptor];
 }
 
-static const char *name_of(struct client *c, int fileDescriptor)
-{
-    return system_fd(c, fileDescriptor) < 0 ? NULL : c->names[fileDescriptor];
-}
-
 int Connect(const uint16_t *Url, uint32_t clientID, int32_t *client)
 {
     char *url = utf8(Url);
@@ -143,20 +138,18 @@ int Open(int client, const uint16_t *name, int openMode, int pMode, int *fileDes
     stream = utf8(name);
     for (s = 0; s < MAX_STREAMS && c->fds[s] >= 0; s++)
         ;
-    if (s == MAX_STREAMS)
+    fd = -1;
+    errno = EMFILE;
+    if (s < MAX_STREAMS)
     {
-        errno = EMFILE;
-        fail(c, "Cannot open stream", stream);
-        free(stream);
-        return -EMFILE;
+        flags = (openMode & 0x0002) ? O_RDWR : (openMode & 0x0001) ? O_WRONLY : O_RDONLY;
+        if (openMode & 0x0200)
+            flags |= O_CREAT;
+        path = malloc(strlen(c->folder) + strlen(stream) + 2);
+        sprintf(path, "%s/%s", c->folder, stream);
+        fd = open(path, flags, pMode ? pMode : 0666);
+        free(path);
     }
-    flags = (openMode & 0x0002) ? O_RDWR : (openMode & 0x0001) ? O_WRONLY : O_RDONLY;
-    if (openMode & 0x0200)
-        flags |= O_CREAT;
-    path = malloc(strlen(c->folder) + strlen(stream) + 2);
-    sprintf(path, "%s/%s", c->folder, stream);
-    fd = open(path, flags, pMode ? pMode : 0666);
-    free(path);
     if (fd < 0)
     {
         int result = fail(c, "Cannot open stream", stream);
@@ -177,13 +170,14 @@ int Close(int client, int fileDescriptor)
         return -EBADF;
     fd = system_fd(c, fileDescriptor);
     if (fd < 0 || close(fd) != 0)
-        return fail(c, "Cannot close stream", name_of(c, fileDescriptor));
+        return fail(c, "Cannot close stream", fd < 0 ? NULL : c->names[fileDescriptor]);
     c->fds[fileDescriptor] = -1;
     free(c->names[fileDescriptor]);
     return 0;
 }
 
-int Read(int client, int fileDescriptor, int bytesToRead, int *bytesRead, unsigned char *data)
+/* Read and Write: moves bytes between data and the stream, counting them in done. */
+static int transfer(int client, int fileDescriptor, int bytes, int *done, unsigned char *data, int writing)
 {
     struct client *c = connected(client);
     ssize_t count;
@@ -191,25 +185,22 @@ int Read(int client, int fileDescriptor, int bytesToRead, int *bytesRead, unsign
     if (!c)
         return -EBADF;
     fd = system_fd(c, fileDescriptor);
-    if (fd < 0 || (count = read(fd, data, bytesToRead)) < 0)
-        return fail(c, "Cannot read stream", name_of(c, fileDescriptor));
-    *bytesRead = (int)count;
+    if (fd < 0 || (count = writing ? write(fd, data, bytes) : read(fd, data, bytes)) < 0)
+        return fail(c, writing ? "Cannot write stream" : "Cannot read stream",
+                    fd < 0 ? NULL : c->names[fileDescriptor]);
+    *done = (int)count;
     return 0;
+}
+
+int Read(int client, int fileDescriptor, int bytesToRead, int *bytesRead, unsigned char *data)
+{
+    return transfer(client, fileDescriptor, bytesToRead, bytesRead, data, 0);
 }
 
 int Write(int client, int fileDescriptor, int bytesToWrite, int *bytesWritten,
           const unsigned char *data)
 {
-    struct client *c = connected(client);
-    ssize_t count;
-    int fd;
-    if (!c)
-        return -EBADF;
-    fd = system_fd(c, fileDescriptor);
-    if (fd < 0 || (count = write(fd, data, bytesToWrite)) < 0)
-        return fail(c, "Cannot write stream", name_of(c, fileDescriptor));
-    *bytesWritten = (int)count;
-    return 0;
+    return transfer(client, fileDescriptor, bytesToWrite, bytesWritten, (unsigned char *)data, 1);
 }
 
 void FreeString(void *str)
