@@ -35,13 +35,13 @@ namespace DRAVEVIO.Robotics.Dcl
         internal static extern void FreeString(System.IntPtr str);
         
         /// <summary>
-        /// Returns a native string through refName that the caller must release with FreeString.
+        /// Returns a native string through refErrorMsg that the caller must release with FreeString.
         /// </summary>
         [DllImport("AdaptStream.dll")]
-        internal static extern int GetLastErrorInfo(int client, ref System.IntPtr refName);
+        internal static extern int GetLastErrorInfo(int client, ref System.IntPtr refErrorMsg);
 
         [DllImport("AdaptStream.dll")]
-        internal static extern int GetLastErrorInfoGeneral(ref System.IntPtr refName);
+        internal static extern int GetLastErrorInfoGeneral(ref System.IntPtr refErrorMsg);
 
         /// <summary>
         /// Builds the message for a failed call on a client; falls back to the numeric return code

@@ -208,21 +208,21 @@ void FreeString(void *str)
     free(str);
 }
 
-static int copy_error(const char *text, uint16_t **refName)
+static int copy_error(const char *text, uint16_t **refErrorMsg)
 {
     if (!text[0])
         return -ENODATA;
-    *refName = (uint16_t *)recode("UTF-16LE", "UTF-8", text, strlen(text));
+    *refErrorMsg = (uint16_t *)recode("UTF-16LE", "UTF-8", text, strlen(text));
     return 0;
 }
 
-int GetLastErrorInfo(int client, uint16_t **refName)
+int GetLastErrorInfo(int client, uint16_t **refErrorMsg)
 {
     struct client *c = connected(client);
-    return c ? copy_error(c->error, refName) : -EBADF;
+    return c ? copy_error(c->error, refErrorMsg) : -EBADF;
 }
 
-int GetLastErrorInfoGeneral(uint16_t **refName)
+int GetLastErrorInfoGeneral(uint16_t **refErrorMsg)
 {
-    return copy_error(general_error, refName);
+    return copy_error(general_error, refErrorMsg);
 }
