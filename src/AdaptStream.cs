@@ -52,7 +52,7 @@ namespace DRAVEVIO.Robotics.Dcl
             string lastError = String.Format("RobAPI return code: {0}", hRes.ToString());
             try
             {
-                System.IntPtr pstrErrorMsg = new System.IntPtr(0);
+                System.IntPtr pstrErrorMsg = System.IntPtr.Zero;
                 // A negative result leaves the fallback text in place, so FreeString is only
                 // called on a pointer the native side filled in.
                 if (GetLastErrorInfo(client, ref pstrErrorMsg) >= 0)
@@ -79,7 +79,7 @@ namespace DRAVEVIO.Robotics.Dcl
             string lastError = String.Format("RobAPI return code: {0}", hRes.ToString());
             try
             {
-                System.IntPtr pstrErrorMsg = new System.IntPtr(0);
+                System.IntPtr pstrErrorMsg = System.IntPtr.Zero;
                 if (GetLastErrorInfoGeneral(ref pstrErrorMsg) >= 0)
                 {
                     lastError = System.Runtime.InteropServices.Marshal.PtrToStringUni(pstrErrorMsg);
