@@ -30,7 +30,7 @@ struct client
 static struct client clients[MAX_CLIENTS];
 static char general_error[1024];
 
-/* Converts a NUL-terminated string between encodings; the result is malloc'd. */
+/* Converts the given bytes of a string between encodings; the result is malloc'd and NUL-terminated. */
 static char *recode(const char *to, const char *from, const char *in, size_t bytes)
 {
     size_t out_left = bytes * 2 + 4;
